@@ -68,8 +68,6 @@ namespace Ascon.Pilot.SDK.Data
     /// </summary>
     public class Chat
     {
-        public Guid Id { get; set; }
-
         public string Name { get; set; }
 
         public ChatKind Kind { get; set; }

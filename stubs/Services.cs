@@ -170,7 +170,7 @@ namespace HostStubs
         {
             if (!_chats.TryGetValue(chatId, out var chat))
             {
-                chat = _chats[chatId] = new Chat { Id = chatId };
+                chat = _chats[chatId] = new Chat();
             }
 
             return chat;
