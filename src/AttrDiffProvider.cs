@@ -17,9 +17,10 @@ namespace AttributeHistoryBot
         public static AttrDiff CalcDiff(object oldValue, object newValue, IAttribute attribute,
             IAttributeFormatParser parser, IObjectsRepository repository)
         {
-            // Object.Equals also covers boxed values and two nulls, so an unchanged attribute
-            // produces no diff and no chat line.
-            if (Equals(oldValue, newValue))
+            // Object.Equals also covers boxed values and two nulls, and org unit arrays are compared
+            // by their ids, so an unchanged attribute produces no diff and no chat line.
+            if (Equals(oldValue, newValue)
+                || oldValue is int[] oldArray && newValue is int[] newArray && oldArray.SequenceEqual(newArray))
             {
                 return null;
             }

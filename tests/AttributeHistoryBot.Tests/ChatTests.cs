@@ -53,11 +53,12 @@ namespace AttributeHistoryBot.Tests
         [Fact]
         public void Only_changed_attributes_that_the_rule_and_the_type_have_give_lines()
         {
-            var host = new Host(Attr("s", AttributeType.String), Attr("t", AttributeType.String), Attr("u", AttributeType.String));
-            host.Apply("<Rule Type='doc' Attrs='s,t,missing'/>");
+            var host = new Host(Attr("s", AttributeType.String), Attr("t", AttributeType.String), Attr("u", AttributeType.String),
+                Attr("ou", AttributeType.OrgUnit));
+            host.Apply("<Rule Type='doc' Attrs='s,t,missing,ou'/>");
 
-            host.Send(host.Object(ObjectState.None, ("s", "a"), ("u", "x"), ("missing", "x")),
-                host.Object(ObjectState.None, ("s", "a"), ("t", "added"), ("u", "y"), ("missing", "y")));
+            host.Send(host.Object(ObjectState.None, ("s", "a"), ("u", "x"), ("missing", "x"), ("ou", new[] { 1 })),
+                host.Object(ObjectState.None, ("s", "a"), ("t", "added"), ("u", "y"), ("missing", "y"), ("ou", new[] { 1 })));
 
             Assert.Equal(new[] { "Изменил(а) T на added" }, host.Lines());
         }
