@@ -48,10 +48,11 @@ namespace AttributeHistoryBot
                     return new AttrDiff(oldStr, newStr);
 
                 case AttributeType.Boolean:
-                    // A missing or non-boolean value counts as false, so null and false give the
-                    // same mark and the diff shows identical sides.
-                    return new AttrDiff(FormatBool((oldValue as bool?).GetValueOrDefault()),
-                        FormatBool((newValue as bool?).GetValueOrDefault()));
+                    // A missing or non-boolean value counts as false, so going between null and
+                    // false is no change.
+                    bool oldBool = (oldValue as bool?).GetValueOrDefault();
+                    bool newBool = (newValue as bool?).GetValueOrDefault();
+                    return oldBool == newBool ? null : new AttrDiff(FormatBool(oldBool), FormatBool(newBool));
 
                 case AttributeType.OrgUnit:
                     // A non-array value becomes null here and is shown as no value.

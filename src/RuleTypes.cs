@@ -45,11 +45,10 @@ namespace AttributeHistoryBot
             // Round trip uses commas with no escaping, so names containing a comma cannot be
             // stored.
             get => string.Join(",", Attributes);
-            // Split keeps spaces and empty items, so "a, b" yields " b", which matches no
-            // attribute name.
+            // Items are trimmed and empty ones dropped, so "a, b," yields "a" and "b".
             set => Attributes = string.IsNullOrEmpty(value)
                 ? new List<string>()
-                : value.Split(',').ToList();
+                : value.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
         }
 
         [XmlAttribute("Actions")]
@@ -59,7 +58,7 @@ namespace AttributeHistoryBot
             // Same comma rules as Attrs; items are compared with ActionNames exactly.
             set => Actions = string.IsNullOrEmpty(value)
                 ? new List<string>()
-                : value.Split(',').ToList();
+                : value.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
         }
 
         /// <summary>
