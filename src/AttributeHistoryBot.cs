@@ -45,9 +45,9 @@ namespace AttributeHistoryBot
             {
                 var sb = new StringBuilder();
 
-                if (_attributesByTypeId.TryGetValue(c.New.Type.Id, out var attributeNames))
+                if (_attributesByTypeId.TryGetValue(c.New.Type.Id, out var attributes))
                 {
-                    foreach (var attr in attributeNames)
+                    foreach (var attr in attributes)
                     {
                         // A missing attribute leaves the value null, so adding or removing a value
                         // still counts as a change.
