@@ -43,9 +43,7 @@ namespace AttributeHistoryBot
                 case AttributeType.DateTime:
                 case AttributeType.Decimal:
                     var formatter = new Formatter(attribute, parser);
-                    string oldStr = formatter.Format(oldValue);
-                    string newStr = formatter.Format(newValue);
-                    return new AttrDiff(oldStr, newStr);
+                    return new AttrDiff(formatter.Format(oldValue), formatter.Format(newValue));
 
                 case AttributeType.Boolean:
                     // A missing or non-boolean value counts as false, so going between null and
@@ -58,9 +56,7 @@ namespace AttributeHistoryBot
                     // A non-array value becomes null here and is shown as no value.
                     int[] oldIds = oldValue as int[];
                     int[] newIds = newValue as int[];
-                    string oldMember = FormatOrgUnits(oldIds, repository);
-                    string newMember = FormatOrgUnits(newIds, repository);
-                    return new AttrDiff(oldMember, newMember);
+                    return new AttrDiff(FormatOrgUnits(oldIds, repository), FormatOrgUnits(newIds, repository));
 
                 default:
                     // Returning null for other types makes the caller skip them silently.

@@ -140,7 +140,7 @@ namespace AttributeHistoryBot
         /// <summary>
         /// An empty value is accepted and means no rules.
         /// </summary>
-        public bool IsValid(string settingsItemValue) => (string.IsNullOrEmpty(settingsItemValue) || RulesSerializer.IsValid(settingsItemValue));
+        public bool IsValid(string settingsItemValue) => string.IsNullOrEmpty(settingsItemValue) || RulesSerializer.IsValid(settingsItemValue);
 
         #endregion
 
